@@ -1,0 +1,23 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Builds the WCF channel to the application server: valueA is its host name and valueB its
+    /// TCP port. The contract requires a session, which NetTcpBinding provides.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmRDeApWCF"));
+            Channel = factory.CreateChannel();
+        }
+
+        /// <summary>
+        /// The channel that CreateChannel returned; it is also an IClientChannel.
+        /// </summary>
+        public T Channel { get; private set; }
+    }
+}
