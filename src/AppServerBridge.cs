@@ -64,8 +64,8 @@ namespace AppServerBridge
             // after a lost connection.
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call builds a fresh channel and replaces the old one without closing it. Only
-            // the channel held last is closed by Dispose.
+            // Each call aborts the channel it replaces, which may be faulted, and builds a fresh one.
+            if (com != null) ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<IAppServerService>(valueA, valueB)).Channel;
         }
         #region Midas members
@@ -84,19 +84,20 @@ namespace AppServerBridge
             catch (CommunicationException comex)
             {   
                 // A dropped channel is rebuilt and the login replayed from the cached endpoint
-                // values and login data, and then the update is sent a second time. Any exception
-                // thrown by this retry leaves the method unwrapped.
+                // values and login data. The update is sent again only when the channel was
+                // already faulted, so the first one never left; else it may have been applied. Any
+                // exception thrown by this retry leaves the method unwrapped.
                 InicializaServer();
+                if (!(comex is CommunicationObjectFaultedException)) throw new COMException(comex.GetType().FullName + Message);
                 object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (obj == null) ? DBNull.Value : (object)obj;
             }
             catch (TimeoutException tex)
             {                
-                // A timeout is handled the same way as a lost connection. The server may already
-                // have applied the first delta, so the update can run twice.
+                // The channel is rebuilt, but the update is not sent again: the server may already
+                // have applied it.
                 InicializaServer();
-                object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (obj == null) ? DBNull.Value : (object)obj;
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + ex.Message);
@@ -125,9 +126,9 @@ namespace AppServerBridge
             
       try {
             object o= com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pa, ref OwnerData);
-            // Params is reset to an empty string on every successful return, so whatever the
-            // server wrote back into the by-ref array never reaches the COM caller.
-            Params = "";
+            // The by-ref array, with whatever the server wrote back into it, goes back to the
+            // COM caller.
+            Params = pa;
             return o;   
         }      
         catch(FaultException fex)
@@ -138,14 +139,14 @@ namespace AppServerBridge
         {           
             InicializaServer();
             object o = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pa, ref OwnerData);
-            Params = "";
+            Params = pa;
             return o;
         }
         catch (TimeoutException tex)
         {
             InicializaServer();
             object o = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pa, ref OwnerData);
-            Params = "";
+            Params = pa;
             return o;
         }
         catch (Exception ex)
@@ -539,9 +540,10 @@ namespace AppServerBridge
             }
             catch (CommunicationException cex)
             {
-                // The retry repeats the cast and the call. If the server ran the SQL before the
-                // channel failed, the statement executes twice.
+                // The retry repeats the cast and the call only when the channel was already
+                // faulted; else the server may have run the SQL before the channel failed.
                 InicializaServer();
+                if (!(cex is CommunicationObjectFaultedException)) throw new COMException(cex.GetType().FullName + "  " + Message);
                 object[] pa = (object[])pDataIN;
                 object[] arrOut;
                 int iRetorno = com.EjecutarSQL(pa, out arrOut, out pStError);
@@ -552,11 +554,7 @@ namespace AppServerBridge
             catch (TimeoutException tex)
             {
                 InicializaServer();
-                object[] pa = (object[])pDataIN;
-                object[] arrOut;
-                int iRetorno = com.EjecutarSQL(pa, out arrOut, out pStError);
-                pDataOUT = arrOut;
-                return iRetorno;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -121,11 +121,11 @@ namespace AppServerBridge.Tests
             proxy.AS_ApplyUpdates("records", "two", 0, out errorCount, ref ownerData);
             Assert.Equal("one\ntwo", proxy.AS_GetRecords("records", -1, out recsOut, 0, null, ref parameters, ref ownerData));
             Assert.Equal(2, recsOut);
-            Assert.Equal("", parameters);
+            Assert.Equal(new object[] { "" }, (object[])parameters);
             parameters = 5;
             Assert.Equal("one", proxy.AS_GetRecords("records", 1, out recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal(1, recsOut);
-            Assert.Equal("", parameters);
+            Assert.Equal(new object[] { 5 }, (object[])parameters);
         }
 
         [Fact]
@@ -199,9 +199,16 @@ namespace AppServerBridge.Tests
             int errorCount, recsOut;
             object ownerData = null, parameters = "", dataOut;
             string error;
-            LoginThenRestart().AS_ApplyUpdates("restart", "r", 0, out errorCount, ref ownerData);
             Assert.Equal("", LoginThenRestart().AS_GetRecords("restart", -1, out recsOut, 0, "", ref parameters, ref ownerData));
-            Assert.Equal(0, LoginThenRestart().EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            // A write that times out may already have run on the server: it is reported, not sent
+            // again, and the next call goes through the rebuilt channel.
+            AppServerProxy proxy = LoginThenRestart();
+            Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("restart", "r", 0, out errorCount, ref ownerData));
+            proxy.AS_ApplyUpdates("restart", "s", 0, out errorCount, ref ownerData);
+            Assert.Equal("s", proxy.AS_GetRecords("restart", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+            proxy = LoginThenRestart();
+            Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Equal(0, proxy.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             COMException ex = Assert.Throws<COMException>(() => LoginThenRestart().Generic(new object[] { "x" }, out dataOut));
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
         }
