@@ -29,7 +29,7 @@ namespace AppServerBridge
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA, g_valueB;
+        string g_host, g_port;
         /// <summary>
         /// This is the Spanish text shown to users when the session has expired. It is appended
         /// after the exception type name in several of the COMException messages.
@@ -45,7 +45,7 @@ namespace AppServerBridge
         {
             // This depends on Set_Appserver and ProgramLogin having run earlier; otherwise the
             // cached endpoint values and the login data are null and the reconnect cannot succeed.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 1 is treated as a failure and reported with the server's error
             // text. ProgramLogin returns 0 on a communication error or timeout, so those cases
             // pass here silently and the retried call fails on its own.
@@ -57,16 +57,16 @@ namespace AppServerBridge
 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
             // The endpoint values are cached here so InicializaServer can rebuild the channel
             // after a lost connection.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Each call aborts the channel it replaces, which may be faulted, and builds a fresh one.
             if (com != null) ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<IAppServerService>(valueA, valueB)).Channel;
+            com = (new ServiceWrapper<IAppServerService>(host, port)).Channel;
         }
         #region Midas members
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -587,7 +587,7 @@ namespace AppServerBridge
     [GuidAttribute("C5555BBA-5189-423E-98E3-92EDEC1198D2"), ComVisible(true)]
     public interface IAppServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -3,15 +3,15 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the WCF channel to the application server: valueA is its host name and valueB its
-    /// TCP port. The contract requires a session, which NetTcpBinding provides.
+    /// Builds the WCF channel to the application server at host and TCP port. The contract
+    /// requires a session, which NetTcpBinding provides.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmRDeApWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmRDeApWCF"));
             Channel = factory.CreateChannel();
         }
 
