@@ -119,9 +119,7 @@ namespace AppServerBridge
                 pa = (object[])Params;
             else
             {
-                pa = new object[] { };
-                Array.Resize<object>(ref pa, 1);
-                pa[0] = Params;
+                pa = new object[] { Params };
             }
             
       try {
@@ -166,9 +164,7 @@ namespace AppServerBridge
             pa = (object[])Data;
         else
         {
-            pa = new object[] { };
-            Array.Resize<object>(ref pa, 1);
-            pa[0] = "";
+            pa = new object[] { "" };
         }
 
             try {
@@ -347,9 +343,7 @@ namespace AppServerBridge
             // InvalidCastException before the try block.
             if (pDataIN is DBNull)
             {
-                pa = new object[] { };
-                Array.Resize<object>(ref pa, 1);
-                pa[0] = "";
+                pa = new object[] { "" };
             }
 
             else
