@@ -113,9 +113,8 @@ namespace AppServerBridge
 
         object[] pa;
             // The contract takes object[] for Params, so a scalar coming from COM is wrapped as a
-            // one-element array, e.g. 5 becomes { 5 }. The DBNull test here never matches, because
-            // DBNull was replaced just above.
-            if ((Params is object[]) && !(Params is DBNull))
+            // one-element array, e.g. 5 becomes { 5 }.
+            if (Params is object[])
                 pa = (object[])Params;
             else
             {
