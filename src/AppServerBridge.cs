@@ -75,7 +75,7 @@ namespace AppServerBridge
               object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
               // COM callers get DBNull instead of null, so the Variant they receive is Null rather
               // than Empty.
-              return (obj == null) ? DBNull.Value : (object) obj;
+              return (obj == null) ? DBNull.Value : obj;
             }
             catch (FaultException fex)
             {
@@ -90,7 +90,7 @@ namespace AppServerBridge
                 InicializaServer();
                 if (!(comex is CommunicationObjectFaultedException)) throw new COMException(comex.GetType().FullName + Message);
                 object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (obj == null) ? DBNull.Value : (object)obj;
+                return (obj == null) ? DBNull.Value : obj;
             }
             catch (TimeoutException tex)
             {                
@@ -469,8 +469,7 @@ namespace AppServerBridge
             try
             {
                 object[] pa = (object[])pDataIN;
-                int iRetorno = com.GenerarRMT(pa);                
-                return iRetorno;
+                return com.GenerarRMT(pa);
             }
             catch (FaultException fex)
             {
